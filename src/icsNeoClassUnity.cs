@@ -116,6 +116,8 @@ public class icsNeoClassUnity : MonoBehaviour
                 // before the next frame, so the real gap is at least one frame.
                 yield return  StartCoroutine(WaitAndPrint(0.0025f));
                 }
+                else
+                    yield return null; // A failed send waits for the next frame.
                     Txi1++;
             }
         }

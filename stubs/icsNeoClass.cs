@@ -1,6 +1,7 @@
 // Stand-in for the neoVI driver wrapper and the vehicle behind it; the real driver and device
 // cannot run here. One device is attached when NEOVI_BUS names a text file of the frames the
-// vehicle sends, one a line in hex: the arbitration ID, then up to 8 data bytes.
+// vehicle sends, one a line in hex: the arbitration ID, then up to 8 data bytes. Removing the file
+// unplugs the device: sends then fail.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -84,7 +85,7 @@ namespace icsNeoClass
         // Sends the one message handed in; the vehicle answers with the next frame of the file.
         public static int icsneoTxMessages(int hObject, ref icsSpyMessage pMsg, int lNetworkID, int lNumMessages)
         {
-            if (!IsOpen(hObject))
+            if (!IsOpen(hObject) || BusFile() == null)
                 return 0;
             if (vehicle.Count > 0)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -8,7 +9,7 @@ using Xunit;
 public class DashboardTests
 {
     // Plays the program's scene with the vehicle sending these frames (none: no device attached)
-    // until every request of the poll has been sent.
+    // until every request of the poll has been sent, then unplugs the device.
     static MonoBehaviour[] Play(params string[] frames)
     {
         string bus = frames.Length == 0 ? null : Path.GetTempFileName();
@@ -19,10 +20,10 @@ public class DashboardTests
         icsNeoClassUnity.FuelPressure = icsNeoClassUnity.IntakeAirTemp = icsNeoClassUnity.IntakeManifoldpressure = icsNeoClassUnity.ThrottlePosition = 0f;
         MonoBehaviour[] scene = Program.Scene();
         Player.Load(scene);
-        if (bus != null)
-            File.Delete(bus);
         for (int frame = 0; frame < 20; frame++)
             Player.Frame();
+        if (bus != null)
+            File.Delete(bus);
         return scene;
     }
 
@@ -92,7 +93,9 @@ public class DashboardTests
         icsNeoClassUnity reader = (icsNeoClassUnity)Play("7E8 03 41 05 82")[0];
         Assert.NotEqual(0, reader.OPEN1);
 
-        Assert.True(Player.Frame());
+        // Unplugged, every send fails, and the poll must still let each frame end.
+        Task<bool> frames = Task.Run(() => Player.Frame() && Player.Frame());
+        Assert.True(frames.Wait(TimeSpan.FromSeconds(5)) && frames.Result);
         Assert.False(Player.Frame(KeyCode.Escape));
         Player.Unload();
 
