@@ -191,7 +191,7 @@ public class icsNeoClassUnity : MonoBehaviour
                                             float g = System.Convert.ToSingle(lByte4);
                                             // Offset of 40: a raw 130 gives 90 degrees Celsius,
                                             // range -40 to 215.
-                                            CoolantTemp = (float)g - 40f;
+                                            CoolantTemp = g - 40f;
 
                                         }
 
@@ -209,7 +209,7 @@ public class icsNeoClassUnity : MonoBehaviour
                                             // Calculate fuel pressure.
                                             float g = System.Convert.ToSingle(lByte4);
                                             // Three kPa per count: a raw 100 gives 300 kPa.
-                                            FuelPressure = (float)g * 3f;
+                                            FuelPressure = g * 3f;
                                         }
                                 }
                                 break;
@@ -222,7 +222,7 @@ public class icsNeoClassUnity : MonoBehaviour
                                             // Calculate manifold pressure.
                                             float g = System.Convert.ToSingle(lByte4);
                                             // CPU Output in kPA
-                                            IntakeManifoldpressure = (float)g;
+                                            IntakeManifoldpressure = g;
 
                                         }
                                 break;
@@ -236,11 +236,9 @@ public class icsNeoClassUnity : MonoBehaviour
                                             // Calculate throttle position.
                                             float g = System.Convert.ToSingle(lByte4);
                                             double k = 0.3921568627; //100.0f / 255.0f
-                                            float k2 = 0f;
-                                            k2 =  (float)k;
                                             // Scales 0-255 to percent: a raw 255 gives 100, a raw
                                             // 128 gives about 50.2.
-                                            ThrottlePosition = g * k2;
+                                            ThrottlePosition = g * (float)k;
                                         }
 
                                 }
@@ -252,10 +250,9 @@ public class icsNeoClassUnity : MonoBehaviour
                                         if (lByte3 == 0x0C)
                                         {
                                             // Calculate engine speed. 16 bit int. different bytes. ((N1 * 256) + N2) / 4.
-                                            float lByte13 = 0f;
                                             // Two bytes, high first: 0x1A, 0xF8 give 6904, so 1726
                                             // rpm; the maximum is 16383.75.
-                                            lByte13 = (lByte4 * 256 + lByte5);
+                                            float lByte13 = lByte4 * 256 + lByte5;
                                             ENGINE_RPM_Final = lByte13 / 4f;  
                                         }
                                 break;
@@ -268,7 +265,7 @@ public class icsNeoClassUnity : MonoBehaviour
                                             // Calculate vehicle speed.
                                             float g = System.Convert.ToSingle(lByte4);
                                             // One count per km/h, 0 to 255.
-                                            VehicleSpeed = (float)g;
+                                            VehicleSpeed = g;
                                         }
                                 break;
 
@@ -281,7 +278,7 @@ public class icsNeoClassUnity : MonoBehaviour
 							   		        float g = System.Convert.ToSingle(lByte4);
                                             // Same offset of 40 as coolant: a raw 65 gives 25
                                             // degrees Celsius.
-                                            IntakeAirTemp = (float)g - 40f;
+                                            IntakeAirTemp = g - 40f;
                                         }
                                 break;
                         }
