@@ -114,7 +114,7 @@ public class icsNeoClassUnity : MonoBehaviour
                 {
                 // Pauses about 2.5 ms after each successful send; WaitForSeconds cannot resume
                 // before the next frame, so the real gap is at least one frame.
-                yield return  StartCoroutine(WaitAndPrint(0.0025f));
+                yield return  StartCoroutine(Wait(0.0025f));
                 }
                 else
                     yield return null; // A failed send waits for the next frame.
@@ -123,7 +123,7 @@ public class icsNeoClassUnity : MonoBehaviour
         }
     }
 
-    IEnumerator WaitAndPrint(float waitTime)
+    IEnumerator Wait(float waitTime)
     {
         yield return new WaitForSeconds(waitTime);
     }
@@ -252,8 +252,8 @@ public class icsNeoClassUnity : MonoBehaviour
                                             // Calculate engine speed. 16 bit int. different bytes. ((N1 * 256) + N2) / 4.
                                             // Two bytes, high first: 0x1A, 0xF8 give 6904, so 1726
                                             // rpm; the maximum is 16383.75.
-                                            float lByte13 = lByte4 * 256 + lByte5;
-                                            ENGINE_RPM_Final = lByte13 / 4f;  
+                                            float lByte45 = lByte4 * 256 + lByte5;
+                                            ENGINE_RPM_Final = lByte45 / 4f;  
                                         }
                                 break;
 
