@@ -81,7 +81,7 @@ public class icsNeoClassUnity : MonoBehaviour
                 // temperature, manifold pressure, throttle.
                 if (Txi1 == 0)
                 {
-                    stMessagesTx[Txi1].Data3 = 05;
+                    stMessagesTx[Txi1].Data3 = 0x05;
                 }
                 if (Txi1 == 1)
                 {
@@ -160,7 +160,7 @@ public class icsNeoClassUnity : MonoBehaviour
                 // buffer is skipped.
                 if (stMessages[ulInc].ArbIDOrHeader == 0x7E8)
                 {
-                    if (stMessages[ulInc].NetworkID == 1)
+                    if (stMessages[ulInc].NetworkID == (byte)icsNeoClass.eNETWORK_ID.NETID_HSCAN)
                     {
                         byte lByte1 = stMessages[ulInc].Data1;
                         byte lByte2 = stMessages[ulInc].Data2;
